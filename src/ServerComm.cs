@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+
+namespace Teacher_On_Demand
+{
+    class ServerComm
+    {
+        public ServerComm()
+        {
+
+        }
+        private async Task postToServer()
+        {
+            using (HttpClient client = new HttpClient())
+            {
+                try
+                {
+                    client.BaseAddress = new Uri("http://203.0.113.10:9000/");
+                    client.DefaultRequestHeaders.Accept.Clear();
+                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+
+
+                    var values = new Dictionary<string, string>
+                            {
+                               { "value", "string" }
+                            };
+                    using (var content = new FormUrlEncodedContent(values))
+                    using (HttpResponseMessage response = await client.PostAsync("api/values", content))
+                    {
+                        if (response.IsSuccessStatusCode)
+                        {
+                            string res = response.Content.ReadAsStringAsync().Result;
+                        }
+                        else
+                        {
+                            MessageBox.Show("Error posting from server", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Server connection failed\nError: " + ex.Message, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+            }
+        }
+        private async Task getFromServer()
+        {
+            using (HttpClient client = new HttpClient())
+            {
+                try
+                {
+                    client.BaseAddress = new Uri("http://203.0.113.10:9000/");
+                    client.DefaultRequestHeaders.Accept.Clear();
+                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                    using (HttpResponseMessage response = await client.GetAsync("api/1/games/list"))
+                    {
+                        if (response.IsSuccessStatusCode)
+                        {
+                            await response.Content.ReadAsAsync<List<GamesList>>();
+                        }
+                        else
+                        {
+                            MessageBox.Show("Error getting from server", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Server connection failed\nError: " + ex.Message, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+            }
+        }
+        private void downloadToServer()
+        {
+            using (System.Net.WebClient client = new System.Net.WebClient())
+            {
+                try
+                {
+                    client.DownloadProgressChanged += progressChanged;
+                    client.DownloadFileCompleted += downloadComplete;
+                    client.DownloadFileAsync(new System.Uri(""), "dir");
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Error getting from server\nError: " + ex.Message, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+            }
+        }
+        private void progressChanged(object sender, System.Net.DownloadProgressChangedEventArgs e)
+        {
+        }
+        private void downloadComplete(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
+        {
+            MessageBox.Show("Download Complete");
+        }
+    }
+}
