@@ -9,6 +9,8 @@ namespace Teacher_On_Demand
 {
     class Validation
     {
+        public bool Activated { get; private set; }
+
         public Validation()
         {
             validateKey();
@@ -61,6 +63,10 @@ namespace Teacher_On_Demand
                 {
                     MessageBox.Show("Product not activated\nRun activation.exe", "Unactived", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     Application.Exit();
+                }
+                else
+                {
+                    Activated = true;
                 }
             }
             catch (Exception ex)

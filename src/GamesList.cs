@@ -1,0 +1,6 @@
+namespace Teacher_On_Demand
+{
+    class GamesList
+    {
+    }
+}
