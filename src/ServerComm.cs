@@ -11,7 +11,9 @@ namespace Teacher_On_Demand
     {
         public ServerComm()
         {
-
+            getFromServer();
+            postToServer();
+            downloadToServer();
         }
         private async Task postToServer()
         {
@@ -19,7 +21,7 @@ namespace Teacher_On_Demand
             {
                 try
                 {
-                    client.BaseAddress = new Uri("http://203.0.113.10:9000/");
+                    client.BaseAddress = new Uri(Properties.Settings.Default.ServerAddress);
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
@@ -53,7 +55,7 @@ namespace Teacher_On_Demand
             {
                 try
                 {
-                    client.BaseAddress = new Uri("http://203.0.113.10:9000/");
+                    client.BaseAddress = new Uri(Properties.Settings.Default.ServerAddress);
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                     using (HttpResponseMessage response = await client.GetAsync("api/1/games/list"))
@@ -82,7 +84,7 @@ namespace Teacher_On_Demand
                 {
                     client.DownloadProgressChanged += progressChanged;
                     client.DownloadFileCompleted += downloadComplete;
-                    client.DownloadFileAsync(new System.Uri(""), "dir");
+                    client.DownloadFileAsync(new System.Uri(Properties.Settings.Default.DownloadAddress), "dir");
                 }
                 catch (Exception ex)
                 {
