@@ -44,10 +44,7 @@ namespace Teacher_On_Demand.Stubs
                 foreach (string field in form.Split('&').Where(field => field.StartsWith("value=")))
                 {
                     string value = WebUtility.UrlDecode(field.Substring(6));
-                    lock (values)
-                    {
-                        values.Add(value);
-                    }
+                    values.Add(value);
                     Console.WriteLine("value: " + value);
                 }
             }
