@@ -97,7 +97,14 @@ namespace Teacher_On_Demand
         }
         private void downloadComplete(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
-            MessageBox.Show("Download Complete");
+            if (e.Error != null || e.Cancelled)
+            {
+                MessageBox.Show("Error getting from server\nError: " + e.Error?.Message, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            else
+            {
+                MessageBox.Show("Download Complete");
+            }
         }
     }
 }

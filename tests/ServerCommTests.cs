@@ -32,9 +32,11 @@ namespace Teacher_On_Demand.Tests
         [Fact]
         public void serverFailuresAreShown()
         {
-            point("http://127.0.0.1:" + freePort() + "/", address + "game.zip");
+            string closed = "http://127.0.0.1:" + freePort() + "/";
+            point(closed, closed + "game.zip");
             List<string> shown = MessageBoxes.answer(() => new ServerComm(), box => box.Count == 3);
             Assert.Equal(2, shown.Count(text => text.StartsWith("Server connection failed\nError: ")));
+            Assert.Single(shown, text => text.StartsWith("Error getting from server\nError: "));
 
             point(address + "nothing/", address + "game.zip");
             shown = MessageBoxes.answer(() => new ServerComm(), box => box.Count == 3);
