@@ -13,7 +13,7 @@ namespace Teacher_On_Demand
         {
             getFromServer();
             postToServer();
-            downloadToServer();
+            downloadFromServer();
         }
         private async Task postToServer()
         {
@@ -76,7 +76,7 @@ namespace Teacher_On_Demand
                 }
             }
         }
-        private void downloadToServer()
+        private void downloadFromServer()
         {
             using (System.Net.WebClient client = new System.Net.WebClient())
             {
